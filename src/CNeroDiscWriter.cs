@@ -8,6 +8,11 @@ namespace MediaCenter.Nero.AddIn
   public class CNeroDiscWriter : CNeroListMakerApp, DiscWriter, ListMakerApp
   {
     CNeroCDBrandInfo _cdbi = null;
+    public CNeroDiscWriter()
+    {
+      _cdbi = new CNeroCDBrandInfo(this);
+      m_wrapper.EraseCompletion += OnEraseCompletion;
+    }
     public override IBrandInfo BrandInfo
     {
       get
@@ -66,10 +71,12 @@ namespace MediaCenter.Nero.AddIn
         else
           return _fitToDisc;
       }
-      // Only the local field changes; while a wrapper exists the getter returns the wrapper's
-      // value, so this set has no visible effect.
       set
       {
+        if (m_wrapper != null)
+        {
+          m_wrapper.FitToDisc = value;
+        }
         _fitToDisc = value;
       }
     }

@@ -755,10 +755,9 @@ public NeroMCEWrapper.CNeroWrapperClass m_wrapper = null;
     {
       get
       {
-        // The wrapper value is read but the locally cached capacity, which is never set here, is
-        // returned; this throws if the wrapper is null.
+        // This throws if the wrapper is null.
         TimeSpan ts = new TimeSpan(m_wrapper.TimeCapacity);
-        return _timeCap;
+        return ts;
       }
     }
 
