@@ -84,7 +84,8 @@ namespace MediaCenterHost
           _list.Items.Add(item);
           break;
         case "remove":
-          item = _list.Items.Find(i => i.Filename == Item(arg).Filename);
+          string full = FullPath(arg);
+          item = _list.Items.Find(i => i.Filename == full);
           _app.ItemRemoved(item);
           _list.Items.Remove(item);
           break;
@@ -130,12 +131,17 @@ namespace MediaCenterHost
       return _writer != null;
     }
 
+    static string FullPath(string path)
+    {
+      return Path.TrimEndingDirectorySeparator(Path.GetFullPath(path));
+    }
+
     /// <summary>
     /// A file, or a folder given as a Folder item whose children are its files.
     /// </summary>
     static ListMakerItem Item(string path)
     {
-      string full = Path.TrimEndingDirectorySeparator(Path.GetFullPath(path));
+      string full = FullPath(path);
       ListMakerItem item = new ListMakerItem { Filename = full, Title = Path.GetFileNameWithoutExtension(full) };
       if (Directory.Exists(full))
       {
