@@ -419,8 +419,7 @@ public NeroMCEWrapper.CNeroWrapperClass m_wrapper = null;
         }
       }
 
-      // Any exception from the launch is swallowed here, so a failure to start is not reported
-      // through the completion handler from this method.
+      // An exception from the launch is reported through the completion handler as a general error.
       try
       {
         if (m_wrapper != null)
@@ -428,6 +427,8 @@ public NeroMCEWrapper.CNeroWrapperClass m_wrapper = null;
       }
       catch (Exception)
       {
+        if (_ce != null)
+          _ce(null, new CompletionEventArgs(new ListMakerException()));
       }
     }
 
@@ -621,14 +622,17 @@ public NeroMCEWrapper.CNeroWrapperClass m_wrapper = null;
 
     }
     /// <summary>
-    /// The folder's own size, duration and count are subtracted here, and RemoveSubFolderItems
-    /// subtracts each leaf again, so removing a folder lowers the totals by both.
+    /// While the wrapper exists a folder's totals are its leaves', subtracted by
+    /// RemoveSubFolderItems; without it just the folder entry is subtracted.
     /// </summary>
     public virtual void ItemRemoved(ListMakerItem item)
     {
-      _byteUsed -= item.ByteSize;
-      _timeUsed = _timeUsed.Subtract(item.Duration);
-      _itemUsed--;
+      if (m_wrapper == null || item.MediaType != MediaType.Folder)
+      {
+        _byteUsed -= item.ByteSize;
+        _timeUsed = _timeUsed.Subtract(item.Duration);
+        _itemUsed--;
+      }
       if (m_wrapper != null)
       {
         if (item.MediaType == MediaType.Folder)
@@ -726,11 +730,14 @@ public NeroMCEWrapper.CNeroWrapperClass m_wrapper = null;
 						throw new DiscSpaceListMakerException();
 					}
 				}
-      // Totals are raised for the item itself, and for a folder each leaf is added again by
-      // AddSubFolderItems, mirroring ItemRemoved.
-      _byteUsed += item.ByteSize;
-      _timeUsed = _timeUsed.Add(item.Duration);
-      _itemUsed++;
+      // While the wrapper exists a folder's totals are its leaves', added by AddSubFolderItems,
+      // mirroring ItemRemoved.
+      if (m_wrapper == null || item.MediaType != MediaType.Folder)
+      {
+        _byteUsed += item.ByteSize;
+        _timeUsed = _timeUsed.Add(item.Duration);
+        _itemUsed++;
+      }
       if (m_wrapper != null)
       {
 
@@ -755,9 +762,13 @@ public NeroMCEWrapper.CNeroWrapperClass m_wrapper = null;
     {
       get
       {
-        // This throws if the wrapper is null.
-        TimeSpan ts = new TimeSpan(m_wrapper.TimeCapacity);
-        return ts;
+        if (m_wrapper != null)
+        {
+          TimeSpan ts = new TimeSpan(m_wrapper.TimeCapacity);
+          return ts;
+        }
+        else
+          return _timeCap;
       }
     }
 

@@ -98,11 +98,18 @@ namespace MediaCenter.Nero.AddIn.Tests
     }
 
     [Theory]
-    [InlineData(true, 10, false, typeof(FileNotFoundListMakerException))]
-    [InlineData(false, 800 << 20, false, typeof(DiscSpaceListMakerException))]
-    [InlineData(false, 800 << 20, true, typeof(FitToDiscListMakerException))]
-    public void BurnErrorsReachTheHost(bool missing, int byteSize, bool fitToDisc, Type expected)
+    [InlineData(true, 10, false, false, typeof(FileNotFoundListMakerException))]
+    [InlineData(false, 800 << 20, false, false, typeof(DiscSpaceListMakerException))]
+    [InlineData(false, 800 << 20, true, false, typeof(FitToDiscListMakerException))]
+    [InlineData(false, 10, false, true, typeof(ListMakerException))]
+    public void BurnErrorsReachTheHost(bool missing, int byteSize, bool fitToDisc, bool discIsAFile, Type expected)
     {
+      if (discIsAFile)
+      {
+        // The wrapper's launch then throws, as it cannot write the disc.
+        Directory.Delete(_disc);
+        System.IO.File.WriteAllText(_disc, "not a disc");
+      }
       CNeroDiscWriter writer = Writer(DiscFormat.Cdr);
       writer.FitToDisc = fitToDisc;
       ListMakerItem item = File("a");
@@ -166,6 +173,8 @@ namespace MediaCenter.Nero.AddIn.Tests
       writer.SelectedFormat = DiscFormat.Dvdr;
       Assert.Equal(writer.m_wrapper.ByteCapacity, writer.ByteCapacity);
       Assert.True(writer.ByteCapacity > 700L << 20);
+      writer.m_wrapper = null;
+      Assert.Equal(TimeSpan.Zero, writer.TimeCapacity);
     }
 
     [Fact]
