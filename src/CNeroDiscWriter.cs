@@ -135,12 +135,11 @@ namespace MediaCenter.Nero.AddIn
 
     private void OnEraseCompletion()
     {
-      CompletionEventArgs cea = new CompletionEventArgs();
       _fBlank = true;
       // Completion is always reported as success, and the local blank flag is set even while the
       // wrapper answers IsBlank itself.
       if (_erase_ce != null)
-        _erase_ce(null, cea);
+        _erase_ce(null, new CompletionEventArgs());
     }
 
     public bool IsErasable

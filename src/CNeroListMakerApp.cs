@@ -372,8 +372,7 @@ public NeroMCEWrapper.CNeroWrapperClass m_wrapper = null;
     }
     private int AddSubFolder(NeroMCEWrapper.sTrackInfo[] targetList, int iStartIndex, ListMakerItem item)
     {
-      System.Collections.IEnumerable subItems = item.ChildItems;
-      foreach (ListMakerItem subItem in subItems)
+      foreach (ListMakerItem subItem in item.ChildItems)
       {
         if (subItem.MediaType == MediaType.Folder)
         {
@@ -395,12 +394,11 @@ public NeroMCEWrapper.CNeroWrapperClass m_wrapper = null;
     }
     void ProcessList()
     {
-      System.Collections.IEnumerable items = _lml.Items;
       int iStartIndex = 0;
       // Sized by DeepCount, which must equal the number of non-folder leaves reached by the walk
       // below, or the index either runs past the end or leaves default entries at the tail.
       NeroMCEWrapper.sTrackInfo[] burnlist = new NeroMCEWrapper.sTrackInfo[_lml.DeepCount];
-      foreach (ListMakerItem item in items)
+      foreach (ListMakerItem item in _lml.Items)
       {
         if (item.MediaType == MediaType.Folder)
         {
@@ -439,9 +437,8 @@ public NeroMCEWrapper.CNeroWrapperClass m_wrapper = null;
       // pending; the cached value, not the wrapper's, is tested.
       if (_progressPercentage <= 1 && !_fCancel)
       {
-        ProgressChangedEventArgs pcea = new ProgressChangedEventArgs(ProgressPercentage, TimeRemaining, ProgressType);
         if (_pce != null)
-          _pce(null, pcea);
+          _pce(null, new ProgressChangedEventArgs(ProgressPercentage, TimeRemaining, ProgressType));
       }
     }
     /// <summary>
@@ -462,8 +459,7 @@ public NeroMCEWrapper.CNeroWrapperClass m_wrapper = null;
       }
       else
       {
-        MCEErrorCode mceError = (MCEErrorCode)m_wrapper.LastError;
-        switch (mceError)
+        switch ((MCEErrorCode)m_wrapper.LastError)
         {
           case MCEErrorCode.ECNOERROR:
             cea = new CompletionEventArgs();
@@ -549,9 +545,8 @@ public NeroMCEWrapper.CNeroWrapperClass m_wrapper = null;
     }
     void OnCompletionEvent(object source, EventArgs e)
     {
-      CompletionEventArgs cea = new CompletionEventArgs();
       if (_ce != null)
-        _ce(null, cea);
+        _ce(null, new CompletionEventArgs());
     }
     #endregion
 
@@ -595,8 +590,7 @@ public NeroMCEWrapper.CNeroWrapperClass m_wrapper = null;
 
     void RemoveSubFolderItems(ListMakerItem item)
     {
-      System.Collections.IEnumerable subItems = item.ChildItems;
-      foreach (ListMakerItem subItem in subItems)
+      foreach (ListMakerItem subItem in item.ChildItems)
       {
         if (subItem.MediaType == MediaType.Folder)
         {
@@ -690,8 +684,7 @@ public NeroMCEWrapper.CNeroWrapperClass m_wrapper = null;
     }
     void AddSubFolderItems(ListMakerItem item)
     {
-      System.Collections.IEnumerable subItems = item.ChildItems;
-      foreach (ListMakerItem subItem in subItems)
+      foreach (ListMakerItem subItem in item.ChildItems)
       {
         if (subItem.MediaType == MediaType.Folder)
         {
@@ -764,8 +757,7 @@ public NeroMCEWrapper.CNeroWrapperClass m_wrapper = null;
       {
         if (m_wrapper != null)
         {
-          TimeSpan ts = new TimeSpan(m_wrapper.TimeCapacity);
-          return ts;
+          return new TimeSpan(m_wrapper.TimeCapacity);
         }
         else
           return _timeCap;
